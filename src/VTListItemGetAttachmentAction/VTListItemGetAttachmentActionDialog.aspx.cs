@@ -6,11 +6,8 @@ namespace VTListItemGetAttachmentAction
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
     using Nintex.Workflow;
-    using Nintex.Workflow.Administration;
     using Nintex.Workflow.ServerControls;
-    using Nintex.Workflow.Diagnostics;
     using Microsoft.SharePoint;
-    using Microsoft.SharePoint.WebControls;
 
     /// <summary>
     /// Code-behind for the designer dialog; the protected fields are the page's controls and their

@@ -2,14 +2,12 @@ using System;
 using System.ComponentModel;
 using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Compiler;
-using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.Runtime;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.WorkflowActions;
 using Nintex.Workflow;
 using System.Collections.Generic;
-using Nintex.Workflow.Util;
 
 namespace VTGetListItemAttachmentAction.Activities
 { 

@@ -3,7 +3,6 @@ namespace VTGetListItemAttachmentAction.Adapters
     using System;
     using System.Collections.Generic;
     using Microsoft.SharePoint.WorkflowActions;
-    using Nintex.Workflow.Administration;
     using Nintex.Workflow.Activities.Adapters;
     using Microsoft.SharePoint;
     using Nintex.Workflow;
@@ -117,6 +116,7 @@ namespace VTGetListItemAttachmentAction.Adapters
             ActivityParameterHelper.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.AttachmentURLProperty, parameterHelpers[AssignToEmailProperty].Parameter, context);
             ActivityParameterHelper.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.ItemIDProperty, parameterHelpers[SubjectProperty].Parameter, context);
             ActivityParameterHelper.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.OutputItemProperty, parameterHelpers[MessageProperty].Parameter, context);
+            actionConfig.ErrorHandling.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.CaptureErrorsProperty, Activities.VTListItemGetAttachmentActionActivity.ErrorOccurredOutputProperty, Activities.VTListItemGetAttachmentActionActivity.ErrorMessageOutputProperty);
 
             return actionConfig;
         }
@@ -134,6 +134,7 @@ namespace VTGetListItemAttachmentAction.Adapters
             parameterHelpers[AssignToEmailProperty].AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.AttachmentURLProperty, context);
             parameterHelpers[SubjectProperty].AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.ItemIDProperty, context);
             parameterHelpers[MessageProperty].AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.OutputItemProperty, context);
+            context.Config.ErrorHandling.AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.CaptureErrorsProperty, Activities.VTListItemGetAttachmentActionActivity.ErrorOccurredOutputProperty, Activities.VTListItemGetAttachmentActionActivity.ErrorMessageOutputProperty, context);
       
             //Binding variables
             action.SetBinding(Activities.VTListItemGetAttachmentActionActivity.__ContextProperty, new ActivityBind(context.ParentWorkflow.Name, "__context"));

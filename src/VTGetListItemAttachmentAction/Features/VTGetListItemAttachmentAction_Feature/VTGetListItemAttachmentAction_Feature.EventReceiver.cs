@@ -9,7 +9,6 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WorkflowActions;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint;
 using Nintex.Workflow;
 using Nintex.Workflow.ServerControls;
@@ -49,7 +48,7 @@ namespace VTGetListItemAttachmentAction.Features.VTGetListItemAttachmentAction_F
 
                 // The NWA file is deployed under Layouts, so the path is built by replacing the
                 // feature folder part of the feature's root directory.
-                string filePath = properties.Definition.RootDirectory.Replace("Features\\VTGetListItemAttachmentAction", "Layouts\\NintexWorkflow\\CustomActions\\VTGetListITemAttachmentAction\\");
+                string filePath = properties.Definition.RootDirectory.Replace("Features\\VTGetListItemAttachmentAction".Replace('\\', Path.DirectorySeparatorChar), "Layouts\\NintexWorkflow\\CustomActions\\VTGetListITemAttachmentAction\\".Replace('\\', Path.DirectorySeparatorChar));
 
                 using (Stream file = System.IO.File.Open(filePath + epa.NWA, FileMode.Open))
                 {

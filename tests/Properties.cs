@@ -1,0 +1,2 @@
+// The toolbox is farm-wide state, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
