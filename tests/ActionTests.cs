@@ -16,7 +16,7 @@ namespace Tests
 
     /// <summary>
     /// The jobs as the example joins them: a farm whose feature is activated, a web with two
-    /// attachments of item 7 of the list My-List (kept in the folder MyList), the designer's calls
+    /// attachments of item 7 of the list My-List (kept in the folder mylist), the designer's calls
     /// to the adapter, and a workflow that runs the published activity.
     /// </summary>
     public class ActionTests
@@ -32,8 +32,8 @@ namespace Tests
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             File.WriteAllText(Path.Combine(folder, "a.txt"), "first");
             File.WriteAllText(Path.Combine(folder, "b c.txt"), "second");
-            web.AddAttachment("My-List", "MyList", 7, Path.Combine(folder, "a.txt"));
-            web.AddAttachment("My-List", "MyList", 7, Path.Combine(folder, "b c.txt"));
+            web.AddAttachment("My-List", "mylist", 7, Path.Combine(folder, "a.txt"));
+            web.AddAttachment("My-List", "mylist", 7, Path.Combine(folder, "b c.txt"));
             receiver.FeatureActivated(feature);
         }
 
@@ -102,7 +102,7 @@ namespace Tests
 
             NWActionConfig config = adapter.GetConfig(new RetrieveConfigContext { Activity = workflow.Activities[0] });
 
-            Assert.Equal(new[] { "My-List", WebUrl + "/Lists/MyList/Attachments/7/a.txt", "7" }, config.Parameters.Take(3).Select(parameter => parameter.PrimitiveValue.Value));
+            Assert.Equal(new[] { "My-List", WebUrl + "/Lists/mylist/Attachments/7/a.txt", "7" }, config.Parameters.Take(3).Select(parameter => parameter.PrimitiveValue.Value));
             Assert.Equal("Result", config.Parameters[3].Variable.Name);
             Assert.True(config.ErrorHandling.CaptureErrors);
         }
@@ -113,7 +113,7 @@ namespace Tests
             HostWorkflow workflow = Publish(Config("My-List", "7", "a.txt", true));
             VTListItemGetAttachmentActionActivity activity = (VTListItemGetAttachmentActionActivity)workflow.Activities[0];
 
-            Assert.Equal(new[] { "My-List", "7", WebUrl + "/Lists/MyList/Attachments/7/a.txt" }, new[] { activity.ListName, activity.ItemID, activity.AttachmentURL });
+            Assert.Equal(new[] { "My-List", "7", WebUrl + "/Lists/mylist/Attachments/7/a.txt" }, new[] { activity.ListName, activity.ItemID, activity.AttachmentURL });
             Assert.Equal("Result", activity.GetBinding(VTListItemGetAttachmentActionActivity.OutputItemProperty).Path);
             Assert.Same(web, activity.__Context.Web);
             Assert.Equal(7, activity.__ListItem.Id);
@@ -193,7 +193,7 @@ namespace Tests
         {
             NWActionConfig config = adapter.GetDefaultConfig(new GetDefaultConfigContext());
             config.Parameters[0].PrimitiveValue.Value = listName;
-            config.Parameters[1].PrimitiveValue.Value = WebUrl + "/Lists/MyList/Attachments/7/" + fileName;
+            config.Parameters[1].PrimitiveValue.Value = WebUrl + "/Lists/mylist/Attachments/7/" + fileName;
             config.Parameters[2].PrimitiveValue.Value = itemId;
             config.Parameters[3].Variable.Name = "Result";
             config.ErrorHandling.CaptureErrors = captureErrors;
