@@ -38,13 +38,13 @@ namespace Microsoft.SharePoint
         {
             if (!Lists.Contains(listTitle))
             {
-                Lists.Add(new SPList(listTitle));
+                Lists.Add(new SPList(listTitle) { RootFolder = Folders.Ensure("Lists").SubFolders.Ensure(folderName) });
             }
             if (!Lists[listTitle].Items.Contains(itemId))
             {
                 Lists[listTitle].Items.Add(new SPListItem(itemId));
             }
-            SPFolder folder = Folders.Ensure("Lists").SubFolders.Ensure(folderName).SubFolders.Ensure("Attachments").SubFolders.Ensure(itemId.ToString());
+            SPFolder folder = Lists[listTitle].RootFolder.SubFolders.Ensure("Attachments").SubFolders.Ensure(itemId.ToString());
             folder.Files.Add(new SPFile(folder.Url + "/" + Path.GetFileName(filePath), filePath));
         }
     }
@@ -57,6 +57,8 @@ namespace Microsoft.SharePoint
         }
 
         public string Title { get; }
+
+        public SPFolder RootFolder { get; internal set; }
 
         public SPListItemCollection Items { get; } = new SPListItemCollection();
     }
@@ -224,7 +226,7 @@ namespace Microsoft.SharePoint.Administration
         public SPWebApplicationCollection WebApplications { get; } = new SPWebApplicationCollection();
 
         /// <summary>
-        /// Writes each web application's modifications into a new copy of its web.config.
+        /// Writes each web application's saved modifications into a new copy of its web.config.
         /// </summary>
         public void ApplyWebConfigModifications()
         {
@@ -232,7 +234,7 @@ namespace Microsoft.SharePoint.Administration
             {
                 XmlDocument webConfig = new XmlDocument();
                 webConfig.LoadXml("<configuration />");
-                foreach (SPWebConfigModification modification in webApplication.WebConfigModifications)
+                foreach (SPWebConfigModification modification in webApplication.SavedWebConfigModifications)
                 {
                     XmlNode parent = webConfig;
                     foreach (string name in modification.Path.Split('/'))
@@ -283,10 +285,16 @@ namespace Microsoft.SharePoint.Administration
         public XmlDocument WebConfig { get; internal set; }
 
         /// <summary>
-        /// The stand-in's farm keeps its objects in memory, so there is nothing to save.
+        /// The modifications as the last Update saved them.
+        /// </summary>
+        internal List<SPWebConfigModification> SavedWebConfigModifications { get; private set; } = new List<SPWebConfigModification>();
+
+        /// <summary>
+        /// Saves the web application's modifications, for ApplyWebConfigModifications to write.
         /// </summary>
         public void Update()
         {
+            SavedWebConfigModifications = new List<SPWebConfigModification>(WebConfigModifications);
         }
     }
 

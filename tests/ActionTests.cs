@@ -34,6 +34,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(folder, "b c.txt"), "second");
             web.AddAttachment("My-List", "mylist", 7, Path.Combine(folder, "a.txt"));
             web.AddAttachment("My-List", "mylist", 7, Path.Combine(folder, "b c.txt"));
+            web.AddAttachment("Team Files", "TeamFiles", 7, Path.Combine(folder, "b c.txt"));
             receiver.FeatureActivated(feature);
         }
 
@@ -138,6 +139,10 @@ namespace Tests
 
             Assert.Null(workflow.Fault);
             Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("first")), workflow.Values["Result"]);
+
+            NWActionConfig config = Config("Team Files", "7", "a.txt", false);
+            config.Parameters[1].PrimitiveValue.Value = WebUrl + "/Lists/TeamFiles/Attachments/7/b%20c.txt";
+            Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("second")), Run(config).Values["Result"]);
         }
 
         [Fact]

@@ -188,13 +188,13 @@ public System.String OutputItem
 			// format error, and GetItemById then fails.
 			SPListItem myListItem = spList.Items.GetItemById(Convert.ToInt32(context.AddContextDataToString(ItemID, true)));
 			// The attachment folder is found by matching the list's folder under "Lists" against
-			// the list name with hyphens removed, ignoring case. For example, "My-List" matches a
-			// folder named "mylist".
+			// the name of the list's root folder, ignoring case. For example, the list "My-List"
+			// kept in the folder "mylist" matches that folder.
 			SPFolderCollection col = web.Folders["Lists"].SubFolders;
 			SPFolder fol = null;		
 			foreach (SPFolder ll in col)
 			{
-				if (ll.Name.ToLower() == _nwwc_ListName.Replace("-", "").ToLower())
+				if (ll.Name.ToLower() == spList.RootFolder.Name.ToLower())
 				{
 					// Attachments are kept under Attachments/<item id>, for example Attachments/7
 					// for item 7.
@@ -202,8 +202,8 @@ public System.String OutputItem
 					break;
 				}
 			}
-			// %20
-			string webUrl = _nwwc_AttachmentURL.Replace("%20"," ").Remove(0, web.Url.Length + 1);
+			// Percent-encoded characters, such as %20 for a space, are decoded.
+			string webUrl = Uri.UnescapeDataString(_nwwc_AttachmentURL).Remove(0, web.Url.Length + 1);
 			// If no folder name matched, fol is still null and this throws.
 			foreach (SPFile att in fol.Files)
 			{

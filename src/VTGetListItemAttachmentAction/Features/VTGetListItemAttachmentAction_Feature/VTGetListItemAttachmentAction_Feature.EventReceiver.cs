@@ -193,6 +193,8 @@ namespace VTGetListItemAttachmentAction.Features.VTGetListItemAttachmentAction_F
                                 }
                             }
                         }
+                        // Update saves the removal, so that it is applied below.
+                        targetWebApp.Update();
                     }
 
                     // Applies the removals to the web.config files.
