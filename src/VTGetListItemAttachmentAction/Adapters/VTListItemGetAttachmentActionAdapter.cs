@@ -12,13 +12,9 @@ namespace VTGetListItemAttachmentAction.Adapters
     {
        #region Public Members
         private const string ListNameProperty = "ListName";
-        /// <summary>
-        /// The constant names do not match their values: this one holds the attachment URL, the
-        /// next the item ID, and MessageProperty the output variable.
-        /// </summary>
-        private const string AssignToEmailProperty = "AttachmentURL";
-        private const string SubjectProperty = "ItemID";
-        private const string MessageProperty = "Output";
+        private const string AttachmentURLProperty = "AttachmentURL";
+        private const string ItemIDProperty = "ItemID";
+        private const string OutputProperty = "Output";
 
         /// <summary>
         /// Builds the empty config the designer starts from. The four parameter names must match
@@ -37,13 +33,13 @@ namespace VTGetListItemAttachmentAction.Adapters
             defaultConfig.Parameters[0].PrimitiveValue.ValueType = SPFieldType.Text.ToString();
 
             defaultConfig.Parameters[1] = new ActivityParameter();
-            defaultConfig.Parameters[1].Name = AssignToEmailProperty;
+            defaultConfig.Parameters[1].Name = AttachmentURLProperty;
             defaultConfig.Parameters[1].PrimitiveValue = new PrimitiveValue();
             defaultConfig.Parameters[1].PrimitiveValue.Value = string.Empty;
             defaultConfig.Parameters[1].PrimitiveValue.ValueType = SPFieldType.Text.ToString();
 
             defaultConfig.Parameters[2] = new ActivityParameter();
-            defaultConfig.Parameters[2].Name = SubjectProperty;
+            defaultConfig.Parameters[2].Name = ItemIDProperty;
             defaultConfig.Parameters[2].PrimitiveValue = new PrimitiveValue();
             defaultConfig.Parameters[2].PrimitiveValue.Value = string.Empty;
             // The item ID is kept as text; it is converted to an integer only at run time, after
@@ -51,7 +47,7 @@ namespace VTGetListItemAttachmentAction.Adapters
             defaultConfig.Parameters[2].PrimitiveValue.ValueType = SPFieldType.Text.ToString();
 
             defaultConfig.Parameters[3] = new ActivityParameter();
-            defaultConfig.Parameters[3].Name = MessageProperty;
+            defaultConfig.Parameters[3].Name = OutputProperty;
             // The output is a variable reference, not a literal, so it gets no PrimitiveValue.
             defaultConfig.Parameters[3].Variable = new NWWorkflowVariable();
 
@@ -79,13 +75,13 @@ namespace VTGetListItemAttachmentAction.Adapters
                 validationSummary.AddError("List Name", ValidationSummaryErrorType.TextFieldIsEmpty);
             }
 
-            if (!parameterHelpers[AssignToEmailProperty].Validate(typeof(string), context))
+            if (!parameterHelpers[AttachmentURLProperty].Validate(typeof(string), context))
             {
                 isValid = false;
                 validationSummary.AddError("Attachment URL", ValidationSummaryErrorType.TextFieldIsEmpty);
             }
 
-            if (!parameterHelpers[SubjectProperty].Validate(typeof(string), context))
+            if (!parameterHelpers[ItemIDProperty].Validate(typeof(string), context))
             {
                 isValid = false;
                 validationSummary.AddError("Item ID", ValidationSummaryErrorType.TextFieldIsEmpty);
@@ -93,7 +89,7 @@ namespace VTGetListItemAttachmentAction.Adapters
 
             // The output is checked by variable name because it has no primitive value that
             // Validate could test.
-            if (string.IsNullOrEmpty(parameterHelpers[MessageProperty].Parameter.Variable.Name))
+            if (string.IsNullOrEmpty(parameterHelpers[OutputProperty].Parameter.Variable.Name))
             {
                 isValid = false;
                 validationSummary.AddError("Output Item", ValidationSummaryErrorType.TextFieldIsEmpty);
@@ -113,9 +109,9 @@ namespace VTGetListItemAttachmentAction.Adapters
 
 
             ActivityParameterHelper.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.ListNameProperty, parameterHelpers[ListNameProperty].Parameter, context);
-            ActivityParameterHelper.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.AttachmentURLProperty, parameterHelpers[AssignToEmailProperty].Parameter, context);
-            ActivityParameterHelper.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.ItemIDProperty, parameterHelpers[SubjectProperty].Parameter, context);
-            ActivityParameterHelper.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.OutputItemProperty, parameterHelpers[MessageProperty].Parameter, context);
+            ActivityParameterHelper.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.AttachmentURLProperty, parameterHelpers[AttachmentURLProperty].Parameter, context);
+            ActivityParameterHelper.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.ItemIDProperty, parameterHelpers[ItemIDProperty].Parameter, context);
+            ActivityParameterHelper.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.OutputItemProperty, parameterHelpers[OutputProperty].Parameter, context);
             actionConfig.ErrorHandling.RetrieveValue(context.Activity, Activities.VTListItemGetAttachmentActionActivity.CaptureErrorsProperty, Activities.VTListItemGetAttachmentActionActivity.ErrorOccurredOutputProperty, Activities.VTListItemGetAttachmentActionActivity.ErrorMessageOutputProperty);
 
             return actionConfig;
@@ -131,9 +127,9 @@ namespace VTGetListItemAttachmentAction.Adapters
             Dictionary<string, ActivityParameterHelper> parameterHelpers = context.Config.GetParameterHelpers();
 
             parameterHelpers[ListNameProperty].AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.ListNameProperty, context);
-            parameterHelpers[AssignToEmailProperty].AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.AttachmentURLProperty, context);
-            parameterHelpers[SubjectProperty].AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.ItemIDProperty, context);
-            parameterHelpers[MessageProperty].AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.OutputItemProperty, context);
+            parameterHelpers[AttachmentURLProperty].AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.AttachmentURLProperty, context);
+            parameterHelpers[ItemIDProperty].AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.ItemIDProperty, context);
+            parameterHelpers[OutputProperty].AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.OutputItemProperty, context);
             context.Config.ErrorHandling.AssignTo(action, Activities.VTListItemGetAttachmentActionActivity.CaptureErrorsProperty, Activities.VTListItemGetAttachmentActionActivity.ErrorOccurredOutputProperty, Activities.VTListItemGetAttachmentActionActivity.ErrorMessageOutputProperty, context);
       
             //Binding variables
