@@ -16,7 +16,10 @@ namespace Nintex.Workflow
     using Microsoft.SharePoint.WorkflowActions;
     using Nintex.Workflow.Activities.Adapters;
 
-    public class ToolboxItem
+    /// <summary>
+    /// An action of the toolbox, as an action definition (.nwa) describes it.
+    /// </summary>
+    public class ActivityReference
     {
         public int ActivityId { get; set; }
 
@@ -41,13 +44,7 @@ namespace Nintex.Workflow
         public string WarningIcon { get; set; }
 
         public string ListTypeFilter { get; set; }
-    }
 
-    /// <summary>
-    /// An action of the toolbox, as an action definition (.nwa) describes it.
-    /// </summary>
-    public class ActivityReference : ToolboxItem
-    {
         public string ActivityAssembly { get; set; }
 
         public string ActivityType { get; set; }

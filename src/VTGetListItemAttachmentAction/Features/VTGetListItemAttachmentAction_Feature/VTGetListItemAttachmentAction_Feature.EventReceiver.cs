@@ -61,50 +61,50 @@ namespace VTGetListItemAttachmentAction.Features.VTGetListItemAttachmentAction_F
 
                 // Matching on adapter type and assembly lets a reactivation update the registered
                 // action instead of registering it twice.
-                ActivityReference nwaActivityFromCollection = ActivityReferenceCollection.FindByAdapter(((ToolboxItem)nwaActivity).AdapterType, ((ToolboxItem)nwaActivity).AdapterAssembly);
+                ActivityReference nwaActivityFromCollection = ActivityReferenceCollection.FindByAdapter(nwaActivity.AdapterType, nwaActivity.AdapterAssembly);
                                                                                      
                 if (nwaActivityFromCollection != null)
                 {
                     ActivityReferenceCollection.UpdateActivity(
-                        ((ToolboxItem)nwaActivityFromCollection).ActivityId,
-                        ((ToolboxItem)nwaActivity).Name,
-                        ((ToolboxItem)nwaActivity).Description,
-                        ((ToolboxItem)nwaActivity).Category,
+                        nwaActivityFromCollection.ActivityId,
+                        nwaActivity.Name,
+                        nwaActivity.Description,
+                        nwaActivity.Category,
                         nwaActivity.ActivityAssembly,
                         nwaActivity.ActivityType,
-                        ((ToolboxItem)nwaActivity).AdapterAssembly,
-                        ((ToolboxItem)nwaActivity).AdapterType,
-                        ((ToolboxItem)nwaActivity).HandlerUrl,
-                        ((ToolboxItem)nwaActivity).ConfigPage,
+                        nwaActivity.AdapterAssembly,
+                        nwaActivity.AdapterType,
+                        nwaActivity.HandlerUrl,
+                        nwaActivity.ConfigPage,
                         nwaActivity.RenderBehaviour,
-                        ((ToolboxItem)nwaActivity).Icon,
-                        ((ToolboxItem)nwaActivity).ToolboxIcon,
-                        ((ToolboxItem)nwaActivity).WarningIcon,
+                        nwaActivity.Icon,
+                        nwaActivity.ToolboxIcon,
+                        nwaActivity.WarningIcon,
                         nwaActivity.QuickAccess,
-                        ((ToolboxItem)nwaActivity).ListTypeFilter);                   
+                        nwaActivity.ListTypeFilter);                   
                 }
                 else
                 {
                     ActivityReferenceCollection.AddActivity(
-                        ((ToolboxItem)nwaActivity).Name,
-                        ((ToolboxItem)nwaActivity).Description,
-                        ((ToolboxItem)nwaActivity).Category,
+                        nwaActivity.Name,
+                        nwaActivity.Description,
+                        nwaActivity.Category,
                         nwaActivity.ActivityAssembly,
                         nwaActivity.ActivityType,
-                        ((ToolboxItem)nwaActivity).AdapterAssembly,
-                        ((ToolboxItem)nwaActivity).AdapterType,
-                        ((ToolboxItem)nwaActivity).HandlerUrl,
-                        ((ToolboxItem)nwaActivity).ConfigPage,
+                        nwaActivity.AdapterAssembly,
+                        nwaActivity.AdapterType,
+                        nwaActivity.HandlerUrl,
+                        nwaActivity.ConfigPage,
                         nwaActivity.RenderBehaviour,
-                        ((ToolboxItem)nwaActivity).Icon,
-                        ((ToolboxItem)nwaActivity).ToolboxIcon,
-                        ((ToolboxItem)nwaActivity).WarningIcon,
+                        nwaActivity.Icon,
+                        nwaActivity.ToolboxIcon,
+                        nwaActivity.WarningIcon,
                         nwaActivity.QuickAccess,
-                        ((ToolboxItem)nwaActivity).ListTypeFilter);
+                        nwaActivity.ListTypeFilter);
 
                     // The lookup is repeated to get the ActivityId assigned by AddActivity, which
                     // the activation reference below needs.
-                    nwaActivityFromCollection = ActivityReferenceCollection.FindByAdapter(((ToolboxItem)nwaActivity).AdapterType, ((ToolboxItem)nwaActivity).AdapterAssembly);
+                    nwaActivityFromCollection = ActivityReferenceCollection.FindByAdapter(nwaActivity.AdapterType, nwaActivity.AdapterAssembly);
 
                 }
                 
@@ -130,7 +130,7 @@ namespace VTGetListItemAttachmentAction.Features.VTGetListItemAttachmentAction_F
 
                 // Empty site and web ids are passed, so the reference is not tied to a particular
                 // site or web.
-                ActivityActivationReference eActRef = new ActivityActivationReference(((ToolboxItem)nwaActivityFromCollection).ActivityId, Guid.Empty, Guid.Empty);
+                ActivityActivationReference eActRef = new ActivityActivationReference(nwaActivityFromCollection.ActivityId, Guid.Empty, Guid.Empty);
                 eActRef.AddOrUpdateActivationReference();
             }
         }
