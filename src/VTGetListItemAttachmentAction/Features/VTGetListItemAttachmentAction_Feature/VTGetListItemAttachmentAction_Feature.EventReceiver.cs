@@ -109,10 +109,8 @@ namespace VTGetListItemAttachmentAction.Features.VTGetListItemAttachmentAction_F
                 }
                 
 
-                string authorizedTypeNamespace = String.Empty;
-
-                // Get AssemblyNamespace
-                authorizedTypeNamespace = Regex.Replace(nwaActivity.ActivityType, ".[a-zA-Z0-9]+$", "");
+                // Get the activity's namespace
+                string authorizedTypeNamespace = Regex.Replace(nwaActivity.ActivityType, ".[a-zA-Z0-9]+$", "");
 
                 foreach (SPWebApplication targetWebApp in parentService.WebApplications)
                 {
@@ -146,7 +144,7 @@ namespace VTGetListItemAttachmentAction.Features.VTGetListItemAttachmentAction_F
                 /* Load the NWA - start */
                 XmlDocument xdNWAAction = new XmlDocument();
                 xdNWAAction.XmlResolver = null;
-                using (Stream file = properties.Definition.GetFile((epa.NWA)))
+                using (Stream file = properties.Definition.GetFile(epa.NWA))
                 {
                     xdNWAAction.Load(file);
                 }
@@ -156,13 +154,10 @@ namespace VTGetListItemAttachmentAction.Features.VTGetListItemAttachmentAction_F
 
                 if (nwaActivityFromCollection != null)
                 {
-                    string authorizedTypeName = string.Empty;
-                    string authorizedTypeNamespace = string.Empty;
-
-                    // Get AssemblyName
-                    authorizedTypeName = Regex.Replace(nwaActivity.ActivityType, "^.[a-zA-Z0-9.]+\\.", "");
-                    // Get AssemblyNamespace
-                    authorizedTypeNamespace = Regex.Replace(nwaActivity.ActivityType, ".[a-zA-Z0-9]+$", "");
+                    // Get the activity's type name
+                    string authorizedTypeName = Regex.Replace(nwaActivity.ActivityType, "^.[a-zA-Z0-9.]+\\.", "");
+                    // Get the activity's namespace
+                    string authorizedTypeNamespace = Regex.Replace(nwaActivity.ActivityType, ".[a-zA-Z0-9]+$", "");
 
                     foreach (SPWebApplication targetWebApp in parentService.WebApplications)
                     {
