@@ -177,41 +177,41 @@ public System.String OutputItem
 			NWWorkflowContext context = NWWorkflowContext.GetContext(__Context, new Guid(__ListId), __ListItem.Id, WorkflowInstanceId, this);
 			// Workflow references such as variables are resolved in the list name and URL before
 			// the lookups that use them.
-			string _nwwc_ListName = context.AddContextDataToString(ListName, true);
-			string _nwwc_AttachmentURL = context.AddContextDataToString(AttachmentURL, true);
+			string listName = context.AddContextDataToString(ListName, true);
+			string attachmentURL = context.AddContextDataToString(AttachmentURL, true);
 			
 			SPWeb web = context.Web;
             // Throws if the resolved name matches no list; with CaptureErrors set, this ends up in
             // ErrorMessageOutput.
-            SPList spList = web.Lists[_nwwc_ListName];
+            SPList spList = web.Lists[listName];
 			// Convert.ToInt32 throws on non-numeric text. A null or empty item ID becomes 0 or a
 			// format error, and GetItemById then fails.
 			SPListItem myListItem = spList.Items.GetItemById(Convert.ToInt32(context.AddContextDataToString(ItemID, true)));
 			// The attachment folder is found by matching the list's folder under "Lists" against
 			// the name of the list's root folder, ignoring case. For example, the list "My-List"
 			// kept in the folder "mylist" matches that folder.
-			SPFolderCollection col = web.Folders["Lists"].SubFolders;
-			SPFolder fol = null;		
-			foreach (SPFolder ll in col)
+			SPFolderCollection listFolders = web.Folders["Lists"].SubFolders;
+			SPFolder attachmentFolder = null;		
+			foreach (SPFolder listFolder in listFolders)
 			{
-				if (ll.Name.ToLower() == spList.RootFolder.Name.ToLower())
+				if (listFolder.Name.ToLower() == spList.RootFolder.Name.ToLower())
 				{
 					// Attachments are kept under Attachments/<item id>, for example Attachments/7
 					// for item 7.
-					fol = ll.SubFolders["Attachments"].SubFolders[myListItem.ID.ToString()];				
+					attachmentFolder = listFolder.SubFolders["Attachments"].SubFolders[myListItem.ID.ToString()];				
 					break;
 				}
 			}
 			// Percent-encoded characters, such as %20 for a space, are decoded.
-			string webUrl = Uri.UnescapeDataString(_nwwc_AttachmentURL).Remove(0, web.Url.Length + 1);
-			// If no folder name matched, fol is still null and this throws.
-			foreach (SPFile att in fol.Files)
+			string webRelativeUrl = Uri.UnescapeDataString(attachmentURL).Remove(0, web.Url.Length + 1);
+			// If no folder name matched, attachmentFolder is still null and this throws.
+			foreach (SPFile attachment in attachmentFolder.Files)
 			{
 				// Names are compared without regard to case. If nothing matches, OutputItem is
 				// left unchanged and no error is raised.
-				if(webUrl.ToLower() == att.Url.ToLower())
+				if(webRelativeUrl.ToLower() == attachment.Url.ToLower())
 				{
-					byte[] bytes = att.OpenBinary();
+					byte[] bytes = attachment.OpenBinary();
 					OutputItem = Convert.ToBase64String(bytes);
 					break;
 				}
