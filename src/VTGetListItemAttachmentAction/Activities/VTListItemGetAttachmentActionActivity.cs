@@ -162,7 +162,7 @@ public System.String OutputItem
         protected override ActivityExecutionStatus HandleFault(ActivityExecutionContext executionContext, Exception exception)
         {
             ISharePointService SPService = (ISharePointService)executionContext.GetService(typeof(ISharePointService));
-            SPService.LogToHistoryList(WorkflowInstanceId, SPWorkflowHistoryEventType.WorkflowError, -1, new TimeSpan(Int64.MinValue), "Error", string.Format("Error performing database action. {0}", exception.Message), string.Empty);
+            SPService.LogToHistoryList(WorkflowInstanceId, SPWorkflowHistoryEventType.WorkflowError, -1, TimeSpan.MinValue, "Error", string.Format("Error performing database action. {0}", exception.Message), string.Empty);
 
             return base.HandleFault(executionContext, exception);
         }
@@ -220,16 +220,12 @@ public System.String OutputItem
                     }
                     catch (Exception ex)
                     {
-                        string text = "";
-                        text = ex.ToString();
-
-
                         // With CaptureErrors set, the step sets the error outputs and closes
                         // normally; otherwise the exception goes to HandleFault.
                         if (CaptureErrors)
                         {
                             ErrorOccurredOutput = true;
-                            ErrorMessageOutput = text;
+                            ErrorMessageOutput = ex.ToString();
                         }
                         else
                             throw;

@@ -155,7 +155,7 @@ namespace VTGetListItemAttachmentAction.Adapters
             Dictionary<string, ActivityParameterHelper> parameterHelpers = context.Configuration.GetParameterHelpers();
 
             // The summary is fixed text and does not show any of the configured values.
-            return new ActionSummary(string.Format("VELVALIA Get List Item Attachment"));
+            return new ActionSummary("VELVALIA Get List Item Attachment");
         }
 
         public override ActionSummary BuildRuntimeSummary(ActivityRuntimeContext context)
